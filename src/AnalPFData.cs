@@ -62,6 +62,23 @@ namespace cmmn
       maxSGM = vmaxSGM;
     }
 
+    public void Calc() {
+      int j, k;
+      double pse, sgm, p;
+
+      // Row i: the log-likelihood of the n trials for PSE i and each spread j of the grid.
+      pse = minPSE + i * (maxPSE - minPSE) / NPoints;
+      for (j = 0; j <= NPoints; j++) {
+        sgm = minSGM + j * (maxSGM - minSGM) / NPoints;
+        sum = 0.0;
+        for (k = 0; k < n; k++) {
+          p = Module1.Phi((st[k] - pse) / sgm);
+          sum += myLog(resp[k] == 1 ? p : 1.0 - p);
+        }
+        gprob[i][j] = sum;
+      }
+    }
+
     public double myLog(double x) {
       double w;
       // Zero or negative input maps to -750 instead of minus infinity, so sums of logs stay

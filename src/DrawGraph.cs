@@ -1,0 +1,144 @@
+using System;
+
+namespace AnalPFData
+{
+  using System.Drawing;
+  using cmmn;
+
+  unsafe public partial class DrawGraph
+  {
+    // Fills Module1.gn with the relative likelihood over the PSE rows and JND columns of the ranges
+    // in the text boxes, and sums it into gm (over JND, for each PSE) and gl (over PSE, for each JND).
+    private void calcGrid(out double minPSE, out double maxPSE, out double minJND, out double maxJND)
+    {
+      int i, j;
+      double mx;
+      CalcGProb cg;
+
+      minPSE = double.Parse(textBoxMinPSE.Text);
+      maxPSE = double.Parse(textBoxMaxPSE.Text);
+      minJND = double.Parse(textBoxMinJND.Text);
+      maxJND = double.Parse(textBoxMaxJND.Text);
+      for (i = 0; i <= Module1.go; i++) {
+        cg = new CalcGProb();
+        cg.Init(Module1.gn, Module1.gq, Module1.gr, i, Module1.go, Module1.gs, minPSE, maxPSE, minJND, maxJND);
+        cg.Calc();
+        cg.Dispose();
+      }
+      mx = Module1.gn[0][0];
+      for (i = 0; i <= Module1.go; i++) {
+        for (j = 0; j <= Module1.go; j++) if (mx < Module1.gn[i][j]) mx = Module1.gn[i][j];
+      }
+      for (i = 0; i <= Module1.go; i++) {
+        Module1.gm[i] = 0.0;
+        Module1.gl[i] = 0.0;
+      }
+      for (i = 0; i <= Module1.go; i++) {
+        for (j = 0; j <= Module1.go; j++) {
+          Module1.gn[i][j] = Math.Exp(Module1.gn[i][j] - mx);
+          Module1.gm[i] += Module1.gn[i][j];
+          Module1.gl[j] += Module1.gn[i][j];
+        }
+      }
+    }
+
+    private int argMax(double *v)
+    {
+      int i, m = 0;
+      for (i = 1; i <= Module1.go; i++) if (v[m] < v[i]) m = i;
+      return m;
+    }
+
+    // Clears the picture and draws axes whose x runs over the grid index 0..go, labelled lo and hi
+    // at its ends, and whose y runs over 0..1.
+    private Graphics newGraph(double lo, double hi)
+    {
+      Graphics g = Graphics.FromImage(pictureBox1.Image);
+
+      g.FillRectangle(Brushes.White, 0, 0, pw, ph);
+      x0 = 40;
+      xu = (pw - 80) / Module1.go;
+      y0 = ph - 40;
+      yu = ph - 80;
+      g.DrawLine(Pens.Black, xpos(0), ypos(0), xpos(Module1.go), ypos(0));
+      g.DrawLine(Pens.Black, xpos(0), ypos(0), xpos(0), ypos(1));
+      g.DrawString(lo.ToString(), Font, Brushes.Black, xpos(0), ypos(0) + 4);
+      g.DrawString(hi.ToString(), Font, Brushes.Black, xpos(Module1.go) - 20, ypos(0) + 4);
+      return g;
+    }
+
+    // Draws the distribution v over the grid from lo to hi, marks its largest point as the
+    // estimate and writes the estimate and the range to the report.
+    private void drawDist(double *v, double lo, double hi, string name)
+    {
+      int i, m;
+      double est;
+      Point[] pt = new Point[Module1.go + 1];
+      Graphics g = newGraph(lo, hi);
+
+      m = argMax(v);
+      for (i = 0; i <= Module1.go; i++) pt[i] = new Point(xpos(i), ypos(v[i] / v[m]));
+      g.DrawLines(Pens.Blue, pt);
+      est = lo + m * (hi - lo) / Module1.go;
+      g.DrawLine(Pens.Red, xpos(m), ypos(0), xpos(m), ypos(1));
+      g.DrawString(name + " = " + est.ToString(), Font, Brushes.Red, xpos(m), ypos(1) - 16);
+      g.Dispose();
+      fout.WriteLine(name + " = " + est.ToString() + " (" + lo.ToString() + " - " + hi.ToString() + ")");
+      pictureBox1.Refresh();
+    }
+
+    private void calcPSE()
+    {
+      double minPSE, maxPSE, minJND, maxJND;
+
+      calcGrid(out minPSE, out maxPSE, out minJND, out maxJND);
+      drawDist(Module1.gm, minPSE, maxPSE, "PSE");
+    }
+
+    private void calcJND()
+    {
+      double minPSE, maxPSE, minJND, maxJND;
+
+      calcGrid(out minPSE, out maxPSE, out minJND, out maxJND);
+      drawDist(Module1.gl, minJND, maxJND, "JND");
+    }
+
+    // Draws the trials, the kernel estimate of P(yes) with width ge, and the cumulative normal at
+    // the estimated PSE and JND, over the level range gk..gj.
+    private void calcPF()
+    {
+      int i, k;
+      double minPSE, maxPSE, minJND, maxJND, pse, jnd, x, w, sw, swr;
+      Point[] pk = new Point[Module1.go + 1];
+      Point[] pf = new Point[Module1.go + 1];
+      Graphics g;
+
+      calcGrid(out minPSE, out maxPSE, out minJND, out maxJND);
+      pse = minPSE + argMax(Module1.gm) * (maxPSE - minPSE) / Module1.go;
+      jnd = minJND + argMax(Module1.gl) * (maxJND - minJND) / Module1.go;
+      Module1.ge = double.Parse(textBoxKWidth.Text);
+      g = newGraph(Module1.gk, Module1.gj);
+      for (k = 0; k < Module1.gs; k++) {
+        x = (Module1.gr[k] - Module1.gk) / (Module1.gj - Module1.gk) * Module1.go;
+        g.FillEllipse(Brushes.Black, xpos(x) - 3, ypos(Module1.gq[k]) - 3, 6, 6);
+      }
+      for (i = 0; i <= Module1.go; i++) {
+        x = Module1.gk + i * (Module1.gj - Module1.gk) / Module1.go;
+        sw = 0.0;
+        swr = 0.0;
+        for (k = 0; k < Module1.gs; k++) {
+          w = Math.Exp(-(x - Module1.gr[k]) * (x - Module1.gr[k]) / (2.0 * Module1.ge * Module1.ge));
+          sw += w;
+          swr += w * Module1.gq[k];
+        }
+        pk[i] = new Point(xpos(i), ypos(swr / sw));
+        pf[i] = new Point(xpos(i), ypos(Module1.Phi((x - pse) / jnd)));
+      }
+      g.DrawLines(Pens.Blue, pk);
+      g.DrawLines(Pens.Red, pf);
+      g.Dispose();
+      fout.WriteLine("k-width = " + Module1.ge.ToString());
+      pictureBox1.Refresh();
+    }
+  }
+}
