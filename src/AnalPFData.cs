@@ -363,7 +363,7 @@ namespace AnalPFData
     private void buttonClose_Click(object sender, System.EventArgs e)
     {
       Close();
-      // Exiting also closes the main form, whose FormClosed handler closes the report writer.
+      // Exiting also closes the main form, whose FormClosing handler closes the report writer.
       Application.Exit();
     }
 
@@ -563,7 +563,7 @@ namespace AnalPFData
       this.Controls.Add(this.buttonGO);
       this.Name = "Form1";
       this.Text = "Taro Yamada, 2010.4";
-      this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Form1_FormClosed);
+      this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
       this.ResumeLayout(false);
 
     }
@@ -680,7 +680,7 @@ namespace AnalPFData
       cf.Calc(fout);
     }
 
-    private void Form1_FormClosed(object sender, FormClosedEventArgs e) {
+    private void Form1_FormClosing(object sender, FormClosingEventArgs e) {
       // Closing the writer flushes the report to disk before the message reports it saved.
       if (fin!=null) fin.Close();
       if (fout!=null) {
