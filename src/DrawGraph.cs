@@ -108,7 +108,7 @@ namespace AnalPFData
     private void calcPF()
     {
       int i, k;
-      double minPSE, maxPSE, minJND, maxJND, pse, jnd, x, w, sw, swr;
+      double minPSE, maxPSE, minJND, maxJND, pse, jnd, x, w, sw, swr, dm;
       Point[] pk = new Point[Module1.go + 1];
       Point[] pf = new Point[Module1.go + 1];
       Graphics g;
@@ -126,8 +126,11 @@ namespace AnalPFData
         x = Module1.gk + i * (Module1.gj - Module1.gk) / Module1.go;
         sw = 0.0;
         swr = 0.0;
+        // The weights are taken relative to the nearest trial's, so that they cannot all underflow.
+        dm = double.MaxValue;
+        for (k = 0; k < Module1.gs; k++) dm = Math.Min(dm, (x - Module1.gr[k]) * (x - Module1.gr[k]));
         for (k = 0; k < Module1.gs; k++) {
-          w = Math.Exp(-(x - Module1.gr[k]) * (x - Module1.gr[k]) / (2.0 * Module1.ge * Module1.ge));
+          w = Math.Exp((dm - (x - Module1.gr[k]) * (x - Module1.gr[k])) / (2.0 * Module1.ge * Module1.ge));
           sw += w;
           swr += w * Module1.gq[k];
         }
