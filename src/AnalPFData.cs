@@ -579,7 +579,7 @@ namespace AnalPFData
       ch[0] = ' ';
       ch[1] = '\t';
       ch[2] = ',';
-      ch[3] = (char)0x8140;
+      ch[3] = (char)0x3000;
       ch[4] = '/';
       vnRest = str.Split(ch);
       int num = vnRest.Length;
@@ -620,9 +620,9 @@ namespace AnalPFData
       buttonGO.Enabled=false;
 
       openFileDialog1.Filter="Text File (*.txt)|*.txt";
-      if (openFileDialog1.ShowDialog()==DialogResult.Cancel) return;
+      if (openFileDialog1.ShowDialog()==DialogResult.Cancel) { buttonGO.Enabled=true; return; }
       saveFileDialog1.Filter="Text File (*.txt)|*.txt";
-      if (saveFileDialog1.ShowDialog()==DialogResult.Cancel) return;
+      if (saveFileDialog1.ShowDialog()==DialogResult.Cancel) { buttonGO.Enabled=true; return; }
 
       fin = new StreamReader(openFileDialog1.FileName, System.Text.Encoding.GetEncoding("shift-jis"));
       fout= new StreamWriter(saveFileDialog1.FileName, false, System.Text.Encoding.GetEncoding("shift-jis"));
@@ -637,10 +637,11 @@ namespace AnalPFData
 
       Module1.gs = 0;
       // This first pass only counts data lines so the arrays can be sized before the second pass
-      // parses them.
+      // parses them; empty lines are passed over in both passes.
       flg = true;
       do {
         s2 = fin.ReadLine();
+        if (s2.Length == 0) continue;
         if (s2[0] == '/') flg = false;
         else Module1.gs++;
       } while (flg);
@@ -660,7 +661,7 @@ namespace AnalPFData
         if (str.Length > 0 && str[0] == '/') flg = false;
       } while (flg);
       for (i = 0; i < Module1.gs; i++) {
-        str2 = fin.ReadLine();
+        do { str2 = fin.ReadLine(); } while (str2.Length == 0);
         // Each data line holds three columns in order: label, stimulus level, integer response.
         ss[i] = SeekStr(str2, 0);Module1.gr[i] = double.Parse(SeekStr(str2, 1));Module1.gq[i] = int.Parse(SeekStr(str2, 2));
       }

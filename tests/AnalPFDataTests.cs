@@ -24,7 +24,43 @@ public unsafe class AnalPFDataTests
     Assert.Equal("35", seek.Invoke(f, new object[] { line, 1 }));
     Assert.Equal("1", seek.Invoke(f, new object[] { line, 2 }));
     Assert.Equal("", seek.Invoke(f, new object[] { line, 3 }));
+    // Full-width spaces (shift-jis 0x8140, read as U+3000) separate too.
+    Assert.Equal("35", seek.Invoke(f, new object[] { "t1\u300035\u30001", 1 }));
     f.Dispose();
+  }
+
+  [Fact]
+  public void GoWritesTheDataAndCancelLeavesGoEnabled()
+  {
+    // A timer answers each dialog that GO opens as a user would, first with Cancel, then with the
+    // names set below. The folder is new, as Mono's file dialog can hang in one that holds images.
+    string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+    string data = Path.Combine(dir, "data.txt"), report = Path.Combine(dir, "report.txt");
+    File.WriteAllText(data, "Subject A\n/ label level response\nt1 10 0\n\nt2 20 1\n/ end\n");
+    Form1 f = new Form1();
+    Button go = (Button)Field(f, "buttonGO");
+    bool ok = false;
+    Timer t = new Timer();
+    t.Interval = 100;
+    t.Tick += (s, e) => { foreach (Form d in Application.OpenForms) if (d.Modal) { ((Button)(ok ? d.AcceptButton : d.CancelButton)).PerformClick(); break; } };
+    f.Show();
+    ((FileDialog)Field(f, "openFileDialog1")).FileName = data;
+    ((FileDialog)Field(f, "saveFileDialog1")).FileName = report;
+    t.Start();
+    go.PerformClick();
+    Assert.True(go.Enabled);
+
+    // The empty line among the data lines is passed over.
+    ok = true;
+    go.PerformClick();
+    f.Close();
+    t.Stop();
+    string[] lines = File.ReadAllLines(report);
+    Directory.Delete(dir, true);
+
+    Assert.Equal(2, Module1.gs);
+    Assert.Equal("     t2     20      1", lines[4]);
+    Assert.StartsWith("PSE = ", lines[5]);
   }
 
   [Fact]
