@@ -424,6 +424,8 @@ namespace AnalPFData
 
       bshWht = new SolidBrush(Color.White);
       g.FillRectangle(bshWht, 0, 0, pw, ph);
+      bshWht.Dispose();
+      g.Dispose();
 
       // The scan starts from element 0, so at least one data line is needed.
       Module1.gj = Module1.gr[0];
@@ -459,7 +461,7 @@ namespace AnalPFData
       saveFileDialog1.Filter="Bitmap (*.bmp)|*.bmp";
       saveFileDialog1.Title="画像保存用ファイルの名前";
       if (saveFileDialog1.ShowDialog()==DialogResult.Cancel) return;
-      pictureBox1.Image.Save(saveFileDialog1.FileName);
+      pictureBox1.Image.Save(saveFileDialog1.FileName, System.Drawing.Imaging.ImageFormat.Bmp);
       MessageBox.Show(saveFileDialog1.FileName + " was saved.");
     }
 
