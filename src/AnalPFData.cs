@@ -398,13 +398,13 @@ namespace AnalPFData
 
       fout = vfout;
 
-      // Rows and columns run from 0 to go inclusive, hence go + 1 entries each.
-      Module1.gn = (double **)Module1.@new((uint)((uint)(Module1.go + 1) <= 1073741823u ? (((Module1.go + 1))*sizeof(double *)) : -1));
-      for (j = 0; j <= Module1.go; j++) {
-        p = (double *)Module1.@new((uint)((uint)(Module1.go + 1) <= 536870911u ? (((Module1.go + 1))*sizeof(double)) : -1));Module1.gn[j] = p;
+      // Rows and columns run from 0 to NPoints inclusive, hence NPoints + 1 entries each.
+      Module1.gprob = (double **)Module1.@new((uint)((uint)(Module1.NPoints + 1) <= 1073741823u ? (((Module1.NPoints + 1))*sizeof(double *)) : -1));
+      for (j = 0; j <= Module1.NPoints; j++) {
+        p = (double *)Module1.@new((uint)((uint)(Module1.NPoints + 1) <= 536870911u ? (((Module1.NPoints + 1))*sizeof(double)) : -1));Module1.gprob[j] = p;
       }
-      Module1.gm = (double *)Module1.@new((uint)((uint)(Module1.go + 1) <= 536870911u ? (((Module1.go + 1))*sizeof(double)) : -1));
-      Module1.gl = (double *)Module1.@new((uint)((uint)(Module1.go + 1) <= 536870911u ? (((Module1.go + 1))*sizeof(double)) : -1));
+      Module1.probPSE = (double *)Module1.@new((uint)((uint)(Module1.NPoints + 1) <= 536870911u ? (((Module1.NPoints + 1))*sizeof(double)) : -1));
+      Module1.probJND = (double *)Module1.@new((uint)((uint)(Module1.NPoints + 1) <= 536870911u ? (((Module1.NPoints + 1))*sizeof(double)) : -1));
 
       // Maximize and repaint first so ClientSize below gives the maximized size for the picture
       // box.
@@ -428,21 +428,21 @@ namespace AnalPFData
       g.Dispose();
 
       // The scan starts from element 0, so at least one data line is needed.
-      Module1.gj = Module1.gr[0];
-      Module1.gk = Module1.gj;
-      for (i = 1; i < Module1.gs; i++) {
-        if (Module1.gk > Module1.gr[i]) Module1.gk = Module1.gr[i];
-        if (Module1.gj < Module1.gr[i]) Module1.gj = Module1.gr[i];
+      Module1.maxSt = Module1.st[0];
+      Module1.minSt = Module1.maxSt;
+      for (i = 1; i < Module1.NTrials; i++) {
+        if (Module1.minSt > Module1.st[i]) Module1.minSt = Module1.st[i];
+        if (Module1.maxSt < Module1.st[i]) Module1.maxSt = Module1.st[i];
       }
-      textBoxMinPSE.Text = Module1.gk.ToString();
-      textBoxMaxPSE.Text = Module1.gj.ToString();
+      textBoxMinPSE.Text = Module1.minSt.ToString();
+      textBoxMaxPSE.Text = Module1.maxSt.ToString();
       textBoxMinJND.Text = 0.001.ToString();
       // The default upper JND bound is half the level range; for levels 10 to 60 it is 25.
-      textBoxMaxJND.Text = ((Module1.gj - Module1.gk) / 2.0).ToString();
+      textBoxMaxJND.Text = ((Module1.maxSt - Module1.minSt) / 2.0).ToString();
 
       // The default width is one fiftieth of the level range; for levels 10 to 60 it is 1.
-      Module1.ge = (Module1.gj - Module1.gk) / 50.0;
-      textBoxKWidth.Text = Module1.ge.ToString();
+      Module1.kWidth = (Module1.maxSt - Module1.minSt) / 50.0;
+      textBoxKWidth.Text = Module1.kWidth.ToString();
 
       calcPSE();
     }
@@ -637,7 +637,7 @@ namespace AnalPFData
         if (s.Length > 0 && s[0] == '/') flg = false;
       } while (flg);
 
-      Module1.gs = 0;
+      Module1.NTrials = 0;
       // This first pass only counts data lines so the arrays can be sized before the second pass
       // parses them; empty lines are passed over in both passes.
       flg = true;
@@ -645,15 +645,15 @@ namespace AnalPFData
         s2 = fin.ReadLine();
         if (s2.Length == 0) continue;
         if (s2[0] == '/') flg = false;
-        else Module1.gs++;
+        else Module1.NTrials++;
       } while (flg);
       fin.Close();
 
-      n2 = Module1.gs;
-      Module1.gr = (double *)Module1.@new((uint)((uint)(n2) <= 536870911u ? ((n2)*sizeof(double)) : -1));
-      n = Module1.gs;
-      Module1.gq = (int *)Module1.@new((uint)((uint)(n) <= 1073741823u ? ((n)*sizeof(int)) : -1));
-      ss = new string[Module1.gs];
+      n2 = Module1.NTrials;
+      Module1.st = (double *)Module1.@new((uint)((uint)(n2) <= 536870911u ? ((n2)*sizeof(double)) : -1));
+      n = Module1.NTrials;
+      Module1.resp = (int *)Module1.@new((uint)((uint)(n) <= 1073741823u ? ((n)*sizeof(int)) : -1));
+      ss = new string[Module1.NTrials];
 
       fin = new StreamReader(openFileDialog1.FileName,System.Text.Encoding.GetEncoding("shift-jis"));
 
@@ -662,18 +662,18 @@ namespace AnalPFData
         str = fin.ReadLine();
         if (str.Length > 0 && str[0] == '/') flg = false;
       } while (flg);
-      for (i = 0; i < Module1.gs; i++) {
+      for (i = 0; i < Module1.NTrials; i++) {
         do { str2 = fin.ReadLine(); } while (str2.Length == 0);
         // Each data line holds three columns in order: label, stimulus level, integer response.
-        ss[i] = SeekStr(str2, 0);Module1.gr[i] = double.Parse(SeekStr(str2, 1));Module1.gq[i] = int.Parse(SeekStr(str2, 2));
+        ss[i] = SeekStr(str2, 0);Module1.st[i] = double.Parse(SeekStr(str2, 1));Module1.resp[i] = int.Parse(SeekStr(str2, 2));
       }
       fin.Close();
 
       fout.WriteLine("Data file = " + openFileDialog1.FileName);
       fout.WriteLine();
       fout.WriteLine("Data...");
-      for (i = 0; i < Module1.gs; i++) {
-        j = Module1.gq[i];s2 = Module1.gr[i].ToString();
+      for (i = 0; i < Module1.NTrials; i++) {
+        j = Module1.resp[i];s2 = Module1.st[i].ToString();
         // Each column is padded to width 7 so the report lines up as a table.
         fout.WriteLine(ss[i].PadLeft(7) + s2.PadLeft(7) + j.ToString().PadLeft(7));
       }

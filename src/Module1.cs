@@ -7,14 +7,14 @@ using System.Runtime.InteropServices;
 /// </summary>
 unsafe static class Module1
 {
-  public static int gs;
-  public static double *gr;
-  public static int *gq;
-  public static double gk, gj, ge;
-  public static int go = 100;
-  public static double **gn;
-  public static double *gm;
-  public static double *gl;
+  public static int NTrials;
+  public static double *st;
+  public static int *resp;
+  public static double minSt, maxSt, kWidth;
+  public static int NPoints = 100;
+  public static double **gprob;
+  public static double *probPSE;
+  public static double *probJND;
 
   public static void *@new(uint size) {
     return (void *)Marshal.AllocHGlobal((IntPtr)size);

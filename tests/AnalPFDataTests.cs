@@ -58,7 +58,7 @@ public unsafe class AnalPFDataTests
     string[] lines = File.ReadAllLines(report);
     Directory.Delete(dir, true);
 
-    Assert.Equal(2, Module1.gs);
+    Assert.Equal(2, Module1.NTrials);
     Assert.Equal("     t2     20      1", lines[4]);
     Assert.StartsWith("PSE = ", lines[5]);
   }
@@ -72,12 +72,12 @@ public unsafe class AnalPFDataTests
     // point 32 lies within one step (0.5) of 32.17.
     int[] yes = { 0, 1, 1, 3, 4, 4 };
     int i;
-    Module1.gs = 24;
-    Module1.gr = (double *)Module1.@new(24 * sizeof(double));
-    Module1.gq = (int *)Module1.@new(24 * sizeof(int));
+    Module1.NTrials = 24;
+    Module1.st = (double *)Module1.@new(24 * sizeof(double));
+    Module1.resp = (int *)Module1.@new(24 * sizeof(int));
     for (i = 0; i < 24; i++) {
-      Module1.gr[i] = 10 * (i / 4 + 1);
-      Module1.gq[i] = i % 4 < yes[i / 4] ? 1 : 0;
+      Module1.st[i] = 10 * (i / 4 + 1);
+      Module1.resp[i] = i % 4 < yes[i / 4] ? 1 : 0;
     }
     MemoryStream ms = new MemoryStream();
     StreamWriter w = new StreamWriter(ms);
