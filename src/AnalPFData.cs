@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 
 namespace cmmn
 {
@@ -24,15 +23,15 @@ namespace cmmn
     public CalcGProb() {
     }
 
-    private void mr() {
-      DoIt();
+    private void OnDispose() {
+      FreeArrays();
     }
 
-    private void ms() {
-      DoIt();
+    private void OnFinalize() {
+      FreeArrays();
     }
 
-    public void DoIt() {
+    public void FreeArrays() {
       // The null checks let this run safely before Init or more than once.
       if (resp != null) Module1.delete(resp);
       if (st != null) Module1.delete(st);
@@ -87,11 +86,11 @@ namespace cmmn
       return w;
     }
     #region IDisposable メンバ
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool vn) {
-      if (vn) {
-        mr();
+    protected virtual void Dispose(bool disposing) {
+      if (disposing) {
+        OnDispose();
       } else {
-        ms();
+        OnFinalize();
       }
     }
 
@@ -145,7 +144,7 @@ namespace AnalPFData
       InitializeComponent();
     }
 
-    private void mt() {
+    private void disposeComponents() {
       if (components != null)
       {
         components.Dispose();
@@ -156,7 +155,7 @@ namespace AnalPFData
     {
       if (disposing) {
         try {
-          mt();
+          disposeComponents();
         } finally {
           // The finally makes the base dispose run even if disposing the components throws.
           base.Dispose(true);
@@ -499,7 +498,7 @@ namespace AnalPFData
       InitializeComponent();
     }
 
-    private void mv() {
+    private void disposeComponents() {
       if (components != null)
       {
         components.Dispose();
@@ -510,7 +509,7 @@ namespace AnalPFData
     {
       if (disposing) {
         try {
-          mv();
+          disposeComponents();
         } finally {
           base.Dispose(true);
         }
