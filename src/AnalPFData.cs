@@ -375,32 +375,27 @@ namespace AnalPFData
 
     private int xpos(double x) {
       // Maps a data x to a pixel column; with x0 = 50 and xu = 10, x = 2.5 gives 75.
-      int w = (int)(x0 + x * xu);
-
-      return w;
+      return (int)(x0 + x * xu);
     }
 
     private int ypos(double y) {
       // Screen y grows downward, so the value is subtracted; with y0 = 400 and yu = 100, y = 0.5
       // gives 350.
-      int w = (int)(y0 - y * yu);
-      
-      return w;
+      return (int)(y0 - y * yu);
     }
 
     public void Calc(StreamWriter vfout)
     {
       int i, j;
-      double *p;
-      Graphics g = null;
-      Brush bshWht = null;
+      Graphics g;
+      Brush bshWht;
 
       fout = vfout;
 
       // Rows and columns run from 0 to NPoints inclusive, hence NPoints + 1 entries each.
       Module1.gprob = (double **)Module1.@new((uint)((uint)(Module1.NPoints + 1) <= 1073741823u ? (((Module1.NPoints + 1))*sizeof(double *)) : -1));
       for (j = 0; j <= Module1.NPoints; j++) {
-        p = (double *)Module1.@new((uint)((uint)(Module1.NPoints + 1) <= 536870911u ? (((Module1.NPoints + 1))*sizeof(double)) : -1));Module1.gprob[j] = p;
+        Module1.gprob[j] = (double *)Module1.@new((uint)((uint)(Module1.NPoints + 1) <= 536870911u ? (((Module1.NPoints + 1))*sizeof(double)) : -1));
       }
       Module1.probPSE = (double *)Module1.@new((uint)((uint)(Module1.NPoints + 1) <= 536870911u ? (((Module1.NPoints + 1))*sizeof(double)) : -1));
       Module1.probJND = (double *)Module1.@new((uint)((uint)(Module1.NPoints + 1) <= 536870911u ? (((Module1.NPoints + 1))*sizeof(double)) : -1));
@@ -488,7 +483,7 @@ namespace AnalPFData
     private System.ComponentModel.Container components = null;
     private StreamReader fin;
     private StreamWriter fout;
-    private DrawGraph cf;
+    private DrawGraph graph;
 
     public Form1()
     {
@@ -571,30 +566,29 @@ namespace AnalPFData
     #endregion
     private string SeekStr(string str, int pos)
     {
-      char[] ch = null;
-      string[] vnRest = null;
-      string vnAns = null;
+      char[] ch;
+      string[] tokens;
+      string ans;
 
-      vnAns = "";
+      ans = "";
       ch = new char[5];
       ch[0] = ' ';
       ch[1] = '\t';
       ch[2] = ',';
-      ch[3] = (char)0x3000;
+      ch[3] = '\u3000';
       ch[4] = '/';
-      vnRest = str.Split(ch);
-      int num = vnRest.Length;
+      tokens = str.Split(ch);
+      int num = tokens.Length;
       int j = -1;
       int i = 0;
       // Split yields empty pieces between adjacent separators, so only non-empty pieces are
       // counted. For "a,,3 1", pos 1 gives "3"; a pos past the last token gives "".
       do {
-      if (vnRest[i].Length > 0) j++;
+      if (tokens[i].Length > 0) j++;
       i++;
       } while (!(j == pos || i >= num));
-      if (j == pos) vnAns = vnRest[i - 1];
-      string w = vnAns;
-      return w;
+      if (j == pos) ans = tokens[i - 1];
+      return ans;
     }
 
     private void buttonClose_Click(object sender, System.EventArgs e)
@@ -605,17 +599,12 @@ namespace AnalPFData
     unsafe private void buttonGO_Click(object sender, System.EventArgs e)
     {
       bool flg;
-      int i, n;
+      int i;
       string str, str2;
-      string[] ss;
-      string s = null;
-      int j = default(int);
-      int n2;
-      string s2 = null;
-
-      ss = null;
-      str2 = null;
-      str = null;
+      string[] labels;
+      string s;
+      int j;
+      string s2;
 
       // Disabled first so a second run cannot start while this one is open.
       buttonGO.Enabled=false;
@@ -648,11 +637,9 @@ namespace AnalPFData
       } while (flg);
       fin.Close();
 
-      n2 = Module1.NTrials;
-      Module1.st = (double *)Module1.@new((uint)((uint)(n2) <= 536870911u ? ((n2)*sizeof(double)) : -1));
-      n = Module1.NTrials;
-      Module1.resp = (int *)Module1.@new((uint)((uint)(n) <= 1073741823u ? ((n)*sizeof(int)) : -1));
-      ss = new string[Module1.NTrials];
+      Module1.st = (double *)Module1.@new((uint)((uint)(Module1.NTrials) <= 536870911u ? ((Module1.NTrials)*sizeof(double)) : -1));
+      Module1.resp = (int *)Module1.@new((uint)((uint)(Module1.NTrials) <= 1073741823u ? ((Module1.NTrials)*sizeof(int)) : -1));
+      labels = new string[Module1.NTrials];
 
       fin = new StreamReader(openFileDialog1.FileName,System.Text.Encoding.GetEncoding("shift-jis"));
 
@@ -664,7 +651,7 @@ namespace AnalPFData
       for (i = 0; i < Module1.NTrials; i++) {
         do { str2 = fin.ReadLine(); } while (str2.Length == 0);
         // Each data line holds three columns in order: label, stimulus level, integer response.
-        ss[i] = SeekStr(str2, 0);Module1.st[i] = double.Parse(SeekStr(str2, 1));Module1.resp[i] = int.Parse(SeekStr(str2, 2));
+        labels[i] = SeekStr(str2, 0);Module1.st[i] = double.Parse(SeekStr(str2, 1));Module1.resp[i] = int.Parse(SeekStr(str2, 2));
       }
       fin.Close();
 
@@ -674,12 +661,12 @@ namespace AnalPFData
       for (i = 0; i < Module1.NTrials; i++) {
         j = Module1.resp[i];s2 = Module1.st[i].ToString();
         // Each column is padded to width 7 so the report lines up as a table.
-        fout.WriteLine(ss[i].PadLeft(7) + s2.PadLeft(7) + j.ToString().PadLeft(7));
+        fout.WriteLine(labels[i].PadLeft(7) + s2.PadLeft(7) + j.ToString().PadLeft(7));
       }
 
-      cf = new AnalPFData.DrawGraph();
-      cf.Show();
-      cf.Calc(fout);
+      graph = new AnalPFData.DrawGraph();
+      graph.Show();
+      graph.Calc(fout);
     }
 
     private void Form1_FormClosing(object sender, FormClosingEventArgs e) {
